@@ -196,7 +196,7 @@ namespace SOLNOZO.Export.Gtfs.St
                     ShowProgressImport(GtfsExporterLogLevel.Info, 19, "Import", "Api client initializing.", DateTime.Now.ToString("HH:mm:ss"));
                     var client = new TimeTableApiClient(url, httpClient);
 
-                    var zipPath = Path.Combine(TDConfig.Firma.AdresarWinRaw + "\\Temp\\", "Gtfs.zip");
+                    var zipPath = Path.Combine(TDConfig.Firma.AdresarWinRaw, "Temp", "GTFS.zip");
 
                     ShowProgressImport(GtfsExporterLogLevel.Info, 20, "Import", "File " + zipPath + " loading.", DateTime.Now.ToString("HH:mm:ss"));
 
@@ -290,7 +290,7 @@ namespace SOLNOZO.Export.Gtfs.St
                     ShowProgressImport(GtfsExporterLogLevel.Info, 19, "Import", "Api client initializing.", DateTime.Now.ToString("HH:mm:ss"));
                     var client = new TimeTableApiClient(url, httpClient);
 
-                    var zipPath = Path.Combine(TDConfig.Firma.AdresarWinRaw + "\\Temp\\", "Gtfs.zip");
+                    var zipPath = Path.Combine(TDConfig.Firma.AdresarWinRaw, "Temp", "GTFS.zip");
 
                     ShowProgressImport(GtfsExporterLogLevel.Info, 20, "Import", "File " + zipPath + " loading.", DateTime.Now.ToString("HH:mm:ss"));
 
@@ -433,7 +433,7 @@ namespace SOLNOZO.Export.Gtfs.St
                     ShowProgressImport(GtfsExporterLogLevel.Info, 19, "Import", "Api client initializing.", DateTime.Now.ToString("HH:mm:ss"));
                     var client = new TimeTableApiClient(url, httpClient);
 
-                    var zipPath = Path.Combine(TDConfig.Firma.AdresarWinRaw + "\\Temp\\", "Gtfs.zip");
+                    var zipPath = Path.Combine(TDConfig.Firma.AdresarWinRaw, "Temp", "GTFS.zip");
 
                     ShowProgressImport(GtfsExporterLogLevel.Info, 20, "Import", "File " + zipPath + " loading.", DateTime.Now.ToString("HH:mm:ss"));
 

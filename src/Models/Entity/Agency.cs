@@ -46,7 +46,7 @@ internal static class Agencies
     /// <returns></returns>
     private static string getTimeZone(int countryCode)
     {
-        return TZConvert.WindowsToIana(TimeZoneInfo.Local.Id, "001");
+        return TimeZoneInfo.Local.HasIanaId ? TimeZoneInfo.Local.Id : TZConvert.WindowsToIana(TimeZoneInfo.Local.Id, "001");
     }
     #endregion
 }

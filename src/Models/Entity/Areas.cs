@@ -1,7 +1,4 @@
-using Renmeto.GeoData.Helpers;
-using Renmeto.GeoData.Lib;
 using SOLNOZO.Export.Gtfs.St.Helpers;
-using SOLNOZO.Export.Gtfs.St.Services;
 using TDBaseEnumLib;
 using TDConfigLib;
 using TDTimeTableLib;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using SOLNOZO.Export.Gtfs.St.Services;
 using TDTimeTableLib;
 
 namespace SOLNOZO.Export.Gtfs.St.Models.Entity

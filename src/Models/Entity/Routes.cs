@@ -1,7 +1,6 @@
 using SOLNOZO.Export.Gtfs.St.Helpers;
 using TDBaseEnumLib;
 using TDConfigLib;
-using SOLNOZO.Export.Gtfs.St.Services;
 using TDTimeTableLib;
 
 namespace SOLNOZO.Export.Gtfs.St.Models.Entity;

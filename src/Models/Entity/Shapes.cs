@@ -1,5 +1,3 @@
-using Renmeto.GeoData.Helpers;
-using Renmeto.GeoData.Lib;
 using System.Linq;
 using SOLNOZO.Export.Gtfs.St.Helpers;
 using TDConfigLib;

@@ -3,7 +3,6 @@ using CsvHelper.Configuration;
 using Microsoft.Data.SqlClient;
 using TDGeoDataLib;
 using TDSerilogNet6;
-using SOLNOZO.Export.Gtfs.St.Filters;
 using SOLNOZO.Export.Gtfs.St.Models.Entity;
 using SOLNOZO.Export.Gtfs.St.Models.Entity.Enums;
 using SOLNOZO.Export.Gtfs.St.Monitoring;
@@ -432,7 +431,7 @@ namespace SOLNOZO.Export.Gtfs.St.Models
 
                 //Try to create destination moth if necessary
                 //Leading directory.
-                string tempDestPath = destinationPath + "\\Temp\\";
+                string tempDestPath = Path.Combine(destinationPath, "Temp") + Path.DirectorySeparatorChar;
 
                 if (!Path.Exists(tempDestPath))
                 {
@@ -821,7 +820,7 @@ namespace SOLNOZO.Export.Gtfs.St.Models
             try
             {
                 _order++;
-                using (StreamWriter textWriter = new StreamWriter(path + "\\" + file.Name))
+                using (StreamWriter textWriter = new StreamWriter(Path.Combine(path, file.Name)))
                 using (var csvWriter = new CsvWriter(textWriter, csvConfig))
                 {
                     csvWriter.Context.TypeConverterCache.AddConverter<DateTime>(new CustomDateConverter("yyyyMMdd")); // format for date type(20121212)
@@ -975,9 +974,9 @@ namespace SOLNOZO.Export.Gtfs.St.Models
                             return false;
                     }
                 }
-                if (new FileInfo(path + "\\" + file.Name).Length == 0)
+                if (new FileInfo(Path.Combine(path, file.Name)).Length == 0)
                 {
-                    File.Delete(path + "\\" + file.Name);
+                    File.Delete(Path.Combine(path, file.Name));
                     if (file.Presence == Presence.Required)
                     {
                         callback(GtfsExporterLogLevel.Error, _order, file.Name, "Required file is empty.", DateTime.Now.ToString("HH:mm:ss"));

@@ -74,9 +74,9 @@ namespace SOLNOZO.Export.Gtfs.St.Models.Entity
                 {
                     listStopPlatfZones.Add(new
                     {
-                        OdisZonaID = stop.Zona,
-                        StopId = stop.StopID.ToString(),
-                        OperatorSystemZonaID = zone != null ? (networkCol.FirstOrDefault(z => z.Key == zone.IDS).Value?.NetworkID ?? 0) % 1000 : 0,
+                        area_id = stop.Zona,
+                        stop_id = stop.StopID.ToString(),
+                        network_id = zone != null ? (networkCol.FirstOrDefault(z => z.Key == zone.IDS).Value?.NetworkID ?? 0) % 1000 : 0,
                     });
                 }
 
@@ -105,9 +105,9 @@ namespace SOLNOZO.Export.Gtfs.St.Models.Entity
                             {
                                 listStopPlatfZones.Add(new
                                 {
-                                    OdisZonaID = platfZone.GetZoneNumber(),
-                                    StopId = stop.StopID + "_" + platforms2.Nastupiste,
-                                    OperatorSystemZonaID = (networkCol.FirstOrDefault(z => z.Key == plZone.IDS).Value?.NetworkID ?? 0) % 1000,
+                                    area_id = platfZone.GetZoneNumber(),
+                                    stop_id = stop.StopID + "_" + platforms2.Nastupiste,
+                                    network_id = (networkCol.FirstOrDefault(z => z.Key == plZone.IDS).Value?.NetworkID ?? 0) % 1000,
                                 });
                             }
                         }

@@ -22,11 +22,17 @@ public class DataConnector : DataConnectorBase
 /// </summary>
 public class Prevadzky
 {
+    /// <summary>Id of the branch</summary>
     public int PrevadzkaID { get; set; }
+    /// <summary>Id of the company</summary>
     public int FirmaID { get; set; }
+    /// <summary>Head branch of the company</summary>
     public bool Sidlo { get; set; }
+    /// <summary>Id of the carrier</summary>
     public int PrepravcaID { get; set; }
+    /// <summary>Name of the company</summary>
     public string NazovFirmy { get; set; }
+    /// <summary>Company number for the on-board units</summary>
     public short CisloStrojcek { get; set; }
 }
 
@@ -65,7 +71,9 @@ public class PrevadzkyCol : Dictionary<int, Prevadzky>
 /// </summary>
 public class Strediska
 {
+    /// <summary>Id of the cost centre</summary>
     public int StrediskoID { get; set; }
+    /// <summary>Name</summary>
     public string Nazov { get; set; }
 }
 
@@ -89,8 +97,11 @@ public class StrediskaCol(DataConnector dataConnector) : Dictionary<int, Stredis
 /// </summary>
 public class IDS
 {
+    /// <summary>Id of the network</summary>
     public short IDSid { get; set; }
+    /// <summary>Network number</summary>
     public int NetworkID { get; set; }
+    /// <summary>Name</summary>
     public string Nazov { get; set; }
 }
 
@@ -114,12 +125,19 @@ public class IDSCol(DataConnector dataConnector) : Dictionary<short, IDS>
 /// </summary>
 public class Vozidla
 {
+    /// <summary>Id of the vehicle</summary>
     public int VozidloSID { get; set; }
+    /// <summary>Internal number of the vehicle</summary>
     public int ICV { get; set; }
+    /// <summary>Registration plate</summary>
     public string SPZ { get; set; }
+    /// <summary>Id of the vehicle model</summary>
     public int VyrobnyTypID { get; set; }
+    /// <summary>Consumption coefficient of the vehicle</summary>
     public double KoefSpotreby { get; set; }
+    /// <summary>Valid from</summary>
     public DateTime PlatnostOd { get; set; }
+    /// <summary>Valid to</summary>
     public DateTime PlatnostDo { get; set; }
 }
 
@@ -143,6 +161,7 @@ public class VozidlaIDCol(DataConnector dataConnector) : Dictionary<int, Vozidla
 /// </summary>
 public class NastaveniePrg
 {
+    /// <summary>Value of the setting</summary>
     public string ParametrValue { get; set; }
 }
 
@@ -202,8 +221,11 @@ public enum EMETypy
 /// </summary>
 public class DatabazaTexty
 {
+    /// <summary>Enumeration of the text</summary>
     public EMETypy Typ { get; set; }
+    /// <summary>Order</summary>
     public int Poradie { get; set; }
+    /// <summary>Text of the item</summary>
     public string Text { get; set; }
 }
 

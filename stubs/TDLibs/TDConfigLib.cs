@@ -72,10 +72,15 @@ public static class TDConfig
 /// </summary>
 public class Konfiguracia
 {
+    /// <summary>Database server</summary>
     public string Server { get; set; }
+    /// <summary>Number of the program</summary>
     public short ProgramID { get; set; }
+    /// <summary>Program settings</summary>
     public Dictionary<string, string> Nastavenie { get; set; }
+    /// <summary>The company</summary>
     public Firma Firma { get; set; }
+    /// <summary>Id of the branch</summary>
     public int PrevadzkaID { get; set; }
 }
 
@@ -84,8 +89,11 @@ public class Konfiguracia
 /// </summary>
 public class Firma
 {
+    /// <summary>Id of the company</summary>
     public int FirmaID { get; set; }
+    /// <summary>Id of the program instance</summary>
     public int InstanceID { get; set; }
+    /// <summary>Name</summary>
     public string Nazov { get; set; }
 
     /// <summary>

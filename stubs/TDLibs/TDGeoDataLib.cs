@@ -20,7 +20,9 @@ public class MapView
 {
     private Databaza _databaza;
 
+    /// <summary>Id of the map view</summary>
     public int MapViewID { get; set; }
+    /// <summary>Type of the map view</summary>
     public MapViewType MapType { get; set; }
 
     /// <summary>
@@ -60,8 +62,11 @@ public class MapView
 /// </summary>
 public class MapStopSegment
 {
+    /// <summary>Id of the map stop segment</summary>
     public int MapStopSegmentID { get; set; }
+    /// <summary>Id of the map view</summary>
     public int MapViewID { get; set; }
+    /// <summary>Points of the segment in their order</summary>
     public List<MapPoint> SpecificPoints { get; set; } = new();
 }
 
@@ -70,8 +75,11 @@ public class MapStopSegment
 /// </summary>
 public class MapPoint
 {
+    /// <summary>Latitude</summary>
     public double Lat { get; set; }
+    /// <summary>Longitude</summary>
     public double Lng { get; set; }
+    /// <summary>Distance from the previous point in km</summary>
     public double Distance { get; set; }
 }
 
@@ -80,7 +88,10 @@ public class MapPoint
 /// </summary>
 public class BusStopSegment
 {
+    /// <summary>Id of the map stop segment</summary>
     public int MapStopSegmentID { get; set; }
+    /// <summary>Id of the bus stop distance</summary>
     public int BusstopDistanceID { get; set; }
+    /// <summary>The points run against the distance</summary>
     public bool ReverseOrientation { get; set; }
 }

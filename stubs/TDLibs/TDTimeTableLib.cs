@@ -170,16 +170,27 @@ public class TMTSettings
 /// </summary>
 public class Line
 {
+    /// <summary>Id of the line version</summary>
     public int LineID { get; set; }
+    /// <summary>Id of the company</summary>
     public int FirmaID { get; set; }
+    /// <summary>Number of the line</summary>
     public int LineNumber { get; set; }
+    /// <summary>Number of the line as text</summary>
     public string LineNumberText { get; set; }
+    /// <summary>Name of the line</summary>
     public string Name { get; set; }
+    /// <summary>Line type</summary>
     public byte TypLinkyID { get; set; }
+    /// <summary>Statistical type of the line</summary>
     public int StatistickyTypID { get; set; }
+    /// <summary>Carrier that administers the line</summary>
     public int EditSpravcaID { get; set; }
+    /// <summary>Id of the network (integrated transport system)</summary>
     public short IDS { get; set; }
+    /// <summary>Valid from</summary>
     public DateTime PlatnostOd { get; set; }
+    /// <summary>Valid to</summary>
     public DateTime PlatnostDo { get; set; }
 
     /// <summary>
@@ -217,8 +228,11 @@ public class Line
 /// </summary>
 public class LineType
 {
+    /// <summary>Line type</summary>
     public byte TypLinkyID { get; set; }
+    /// <summary>Order of the type name among the line type texts</summary>
     public int Text1Poradie { get; set; }
+    /// <summary>Abbreviation</summary>
     public string Skratka { get; set; }
 }
 
@@ -227,13 +241,18 @@ public class LineType
 /// </summary>
 public class LineRoute
 {
+    /// <summary>Id of the route</summary>
     public int LineRouteID { get; set; }
+    /// <summary>Id of the line version</summary>
     public int LineID { get; set; }
+    /// <summary>Direction of the route</summary>
     public int RouteDirection { get; set; }
 
+    /// <summary>Owner of this record</summary>
     [JsonIgnore]
     public Line Owner { get; set; }
 
+    /// <summary>Stops of the route in their order</summary>
     [JsonIgnore]
     public List<LineStop> LineStopCol { get; set; } = new();
 
@@ -246,9 +265,13 @@ public class LineRoute
 /// </summary>
 public class LineStop
 {
+    /// <summary>Id of the route stop</summary>
     public int LineStopID { get; set; }
+    /// <summary>Id of the route</summary>
     public int LineRouteID { get; set; }
+    /// <summary>Id of the stop</summary>
     public int StopID { get; set; }
+    /// <summary>Order</summary>
     public int Poradie { get; set; }
 
     /// <summary>
@@ -256,6 +279,7 @@ public class LineStop
     /// </summary>
     public List<ZnackaNaZastavku> SignList { get; set; } = new();
 
+    /// <summary>The stop</summary>
     [JsonIgnore]
     public Stop Stop { get; set; }
 }
@@ -265,6 +289,7 @@ public class LineStop
 /// </summary>
 public class ZnackaNaZastavku
 {
+    /// <summary>Id of the stop sign</summary>
     public int ZnackaNaZastavkuID { get; set; }
 }
 
@@ -273,13 +298,21 @@ public class ZnackaNaZastavku
 /// </summary>
 public class Trip
 {
+    /// <summary>Id of the trip</summary>
     public int TripSID { get; set; }
+    /// <summary>Id of the route</summary>
     public int LineRouteID { get; set; }
+    /// <summary>Number of the trip</summary>
     public int TripNumber { get; set; }
+    /// <summary>Id of the carrier</summary>
     public int PrepravcaID { get; set; }
+    /// <summary>Trip that continues this one</summary>
     public int PokracujuciSpojSID { get; set; }
+    /// <summary>Id of the terminal stop</summary>
     public int KoncZastID { get; set; }
+    /// <summary>Direction of the trip</summary>
     public int Smer { get; set; }
+    /// <summary>Route coefficient of the trip</summary>
     public double KoefTrasy { get; set; }
 
     /// <summary>
@@ -297,11 +330,14 @@ public class Trip
     /// </summary>
     public List<DateTime> NepremavaV { get; set; } = new();
 
+    /// <summary>Signs of the trip</summary>
     public List<TripSign> TripSignCol { get; set; } = new();
 
+    /// <summary>Owner of this record</summary>
     [JsonIgnore]
     public LineRoute Owner { get; set; }
 
+    /// <summary>Stops of the trip in their order</summary>
     [JsonIgnore]
     public List<TripStop> TripStopCol { get; set; } = new();
 
@@ -322,19 +358,30 @@ public class Trip
 /// </summary>
 public class TripStop
 {
+    /// <summary>Id of the trip</summary>
     public int TripSID { get; set; }
+    /// <summary>Id of the route stop</summary>
     public int LineStopID { get; set; }
+    /// <summary>Platform number</summary>
     public int Nastupisko { get; set; }
+    /// <summary>Kind of the trip stop (PosunPrichodovODidE); 1 passing through</summary>
     public int Prejazd { get; set; }
+    /// <summary>Arrival in minutes after midnight</summary>
     public int Prichod { get; set; }
+    /// <summary>Departure in minutes after midnight</summary>
     public int Odchod { get; set; }
+    /// <summary>Signs of the trip stop</summary>
     public List<TripStopSign> TripStopSignCol { get; set; } = new();
 
+    /// <summary>Stop of the route</summary>
     [JsonIgnore]
     public LineStop LineStop { get; set; }
 
+    /// <summary>The stop</summary>
     public Stop Stop => LineStop.Stop;
+    /// <summary>Id of the stop</summary>
     public int ZastavkaID => LineStop.StopID;
+    /// <summary>Order</summary>
     public int Poradie => LineStop.Poradie;
 }
 
@@ -343,6 +390,7 @@ public class TripStop
 /// </summary>
 public class TripStopSign
 {
+    /// <summary>Id of the sign</summary>
     public int SignID { get; set; }
 }
 
@@ -371,13 +419,20 @@ public class Stop
         VirtualStop = 1
     }
 
+    /// <summary>Id of the stop</summary>
     public int StopID { get; set; }
+    /// <summary>Abbreviation</summary>
     public string Skratka { get; set; } = "";
+    /// <summary>Name</summary>
     public string Meno { get; set; }
+    /// <summary>Number of the zone</summary>
     public int Zona { get; set; }
+    /// <summary>Kind of the stop</summary>
     public StopTypeEnum StopType { get; set; }
+    /// <summary>Signs of the stop</summary>
     public List<ZnackaNaZastavku> ZnackyZastavka { get; set; } = new();
 
+    /// <summary>Platforms of the stop</summary>
     [JsonIgnore]
     public StopPlatformCol StopPlatformCol { get; } = new();
 }
@@ -398,11 +453,17 @@ public class StopCol : List<Stop>
 /// </summary>
 public class StopPlatform
 {
+    /// <summary>Id of the stop</summary>
     public int StopID { get; set; }
+    /// <summary>Platform number</summary>
     public short Nastupiste { get; set; }
+    /// <summary>Name</summary>
     public string Nazov { get; set; }
+    /// <summary>Longitude</summary>
     public double SuradnicaX { get; set; }
+    /// <summary>Latitude</summary>
     public double SuradnicaY { get; set; }
+    /// <summary>Zones of the platform</summary>
     public List<StopPlatformZone> StopPlatformZoneCol { get; set; } = new();
 }
 
@@ -422,6 +483,7 @@ public class StopPlatformCol : List<StopPlatform>
 /// </summary>
 public class StopPlatformZone
 {
+    /// <summary>Id of the zone</summary>
     public int ZonaID { get; set; }
 
     [JsonIgnore]
@@ -438,13 +500,21 @@ public class StopPlatformZone
 /// </summary>
 public class ZonyODIS
 {
+    /// <summary>Id of the zone</summary>
     public int ZonaID { get; set; }
+    /// <summary>Number of the zone</summary>
     public int Cislo { get; set; }
+    /// <summary>Name</summary>
     public string Nazov { get; set; }
+    /// <summary>Colour of the zone</summary>
     public string Farba1 { get; set; }
+    /// <summary>Id of the network (integrated transport system)</summary>
     public short IDS { get; set; }
+    /// <summary>1 when the zone is deleted</summary>
     public byte Del { get; set; }
+    /// <summary>Valid from</summary>
     public DateTime PlatnostEditOd { get; set; }
+    /// <summary>Valid to</summary>
     public DateTime PlatnostEditDo { get; set; }
 }
 
@@ -453,10 +523,15 @@ public class ZonyODIS
 /// </summary>
 public class Sign
 {
+    /// <summary>Id of the sign</summary>
     public int SignID { get; set; }
+    /// <summary>Symbol of the sign</summary>
     public string Symbol { get; set; }
+    /// <summary>Meaning of the sign</summary>
     public SignExplanation SignExplanation { get; set; } = new();
+    /// <summary>Symbol of the sign as text</summary>
     public string SymbolString => Symbol;
+    /// <summary>Meaning of the sign</summary>
     public string VyznamText => SignExplanation.Vyznam ?? "";
 }
 
@@ -465,6 +540,7 @@ public class Sign
 /// </summary>
 public class SignExplanation
 {
+    /// <summary>Meaning</summary>
     public string Vyznam { get; set; }
 }
 
@@ -473,8 +549,10 @@ public class SignExplanation
 /// </summary>
 public class TripSign
 {
+    /// <summary>Id of the sign</summary>
     public int SignID { get; set; }
 
+    /// <summary>The sign</summary>
     [JsonIgnore]
     public Sign Sign { get; set; }
 }
@@ -484,15 +562,25 @@ public class TripSign
 /// </summary>
 public class TripTransfer
 {
+    /// <summary>Number of the line as text</summary>
     public string LineNumberText { get; set; }
+    /// <summary>Number of the trip</summary>
     public int TripNumber { get; set; }
+    /// <summary>Id of the stop</summary>
     public int ZastavkaID { get; set; }
+    /// <summary>Order of the transfer stop on the line</summary>
     public int LineOrder { get; set; }
+    /// <summary>Number of the line to which one transfers</summary>
     public string LineNumberTextTo { get; set; }
+    /// <summary>Number of the trip to which one transfers</summary>
     public int TripNumberTo { get; set; }
+    /// <summary>Id of the stop to which one transfers</summary>
     public int ZastavkaIDTo { get; set; }
+    /// <summary>Order of the transfer stop on the line to which one transfers</summary>
     public int LineOrderTo { get; set; }
+    /// <summary>Longest wait for the connecting trip</summary>
     public int MaxWaitTime { get; set; }
+    /// <summary>Note to the transfer</summary>
     public string ExplanatoryNote { get; set; }
 }
 
@@ -501,9 +589,13 @@ public class TripTransfer
 /// </summary>
 public class Carrier
 {
+    /// <summary>Id of the carrier</summary>
     public int PrepravcaID { get; set; }
+    /// <summary>Id of the company</summary>
     public int FirmaID { get; set; }
+    /// <summary>Company number for the on-board units</summary>
     public short CisloStrojcek { get; set; }
+    /// <summary>Name</summary>
     public string Meno { get; set; }
 }
 
@@ -512,12 +604,19 @@ public class Carrier
 /// </summary>
 public class BusstopDistance
 {
+    /// <summary>Id of the record</summary>
     public int ID { get; set; }
+    /// <summary>Id of the stop from</summary>
     public int ZastavkaOdID { get; set; }
+    /// <summary>Id of the stop to</summary>
     public int ZastavkaDoID { get; set; }
+    /// <summary>Platform of the stop from</summary>
     public short NastupiskoOd { get; set; }
+    /// <summary>Platform of the stop to</summary>
     public short NastupiskoDo { get; set; }
+    /// <summary>Tariff distance in km</summary>
     public double TarifnaVzdialenost { get; set; }
+    /// <summary>Real distance in km</summary>
     public double RealnaVzdialenost { get; set; }
 }
 

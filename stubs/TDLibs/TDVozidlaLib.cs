@@ -20,9 +20,13 @@ public class DataConnector : DataConnectorBase
 /// </summary>
 public class VyrobneTypy
 {
+    /// <summary>Id of the vehicle model</summary>
     public int VyrobnyTypID { get; set; }
+    /// <summary>Capacity</summary>
     public int Obsaditelnost { get; set; }
+    /// <summary>Fuel type</summary>
     public int TypPohonu { get; set; }
+    /// <summary>Base consumption</summary>
     public double ZakladnaSpotreba { get; set; }
 }
 
@@ -46,8 +50,11 @@ public class VyrobneTypyCol(DataConnector dataConnector) : Dictionary<int, Vyrob
 /// </summary>
 public class VozidloVlastnost
 {
+    /// <summary>Id of the vehicle</summary>
     public int VozidloSID { get; set; }
+    /// <summary>Id of the property</summary>
     public int VlastnostID { get; set; }
+    /// <summary>First value of the property</summary>
     public int H1 { get; set; }
 }
 
@@ -70,9 +77,13 @@ public class VozidloVlastnostHodnota(DataConnector dataConnector)
 /// </summary>
 public class VyrTypVlastnostHodnota
 {
+    /// <summary>Id of the record</summary>
     public int ID { get; set; }
+    /// <summary>Id of the vehicle model</summary>
     public int VyrobnyTypID { get; set; }
+    /// <summary>Id of the property</summary>
     public int VyrTypVlastnostID { get; set; }
+    /// <summary>First value of the property</summary>
     public int Hodnota1 { get; set; }
 }
 

@@ -63,12 +63,15 @@ public class VozidloVlastnost
 /// </summary>
 public class VozidloVlastnostHodnota(DataConnector dataConnector)
 {
+    private List<VozidloVlastnost> _hodnoty;
+
     /// <summary>
     /// Whether the vehicle's property holds the H1 value.
     /// </summary>
     public bool Get_VozVlastnostH1(int vozidloSID, int vlastnostID, int h1)
     {
-        return Databaza.Load(dataConnector.Connection).VozidloVlastnostHodnoty.Any(v => v.VozidloSID == vozidloSID && v.VlastnostID == vlastnostID && v.H1 == h1);
+        _hodnoty ??= Databaza.Load(dataConnector.Connection).VozidloVlastnostHodnoty;
+        return _hodnoty.Any(v => v.VozidloSID == vozidloSID && v.VlastnostID == vlastnostID && v.H1 == h1);
     }
 }
 

@@ -127,7 +127,7 @@ namespace SOLNOZO.Export.Gtfs.St
             {
                 var handler = new HttpClientHandler();
 
-                var httpClient = new HttpClient(handler);
+                using var httpClient = new HttpClient(handler);
                 httpClient.Timeout = TimeSpan.FromSeconds(5);
 
                 if (!string.IsNullOrWhiteSpace(keyCloak_ClientID))
@@ -168,7 +168,7 @@ namespace SOLNOZO.Export.Gtfs.St
 
                 var handler = new HttpClientHandler();
 
-                var httpClient = new HttpClient(handler);
+                using var httpClient = new HttpClient(handler);
                 httpClient.Timeout = TimeSpan.FromSeconds(600);
                 ShowProgressImport(GtfsExporterLogLevel.Info, 18, "Import", "Http client initialized.", DateTime.Now.ToString("HH:mm:ss"));
 
@@ -262,7 +262,7 @@ namespace SOLNOZO.Export.Gtfs.St
 
                 var handler = new HttpClientHandler();
 
-                var httpClient = new HttpClient(handler);
+                using var httpClient = new HttpClient(handler);
                 httpClient.Timeout = TimeSpan.FromSeconds(600);
                 ShowProgressImport(GtfsExporterLogLevel.Info, 18, "Import", "Http client initialized.", DateTime.Now.ToString("HH:mm:ss"));
 
@@ -405,7 +405,7 @@ namespace SOLNOZO.Export.Gtfs.St
 
                 var handler = new HttpClientHandler();
 
-                var httpClient = new HttpClient(handler);
+                using var httpClient = new HttpClient(handler);
                 httpClient.Timeout = TimeSpan.FromSeconds(600);
                 ShowProgressImport(GtfsExporterLogLevel.Info, 18, "Import", "Http client initialized.", DateTime.Now.ToString("HH:mm:ss"));
 

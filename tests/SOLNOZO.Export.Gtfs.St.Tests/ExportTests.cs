@@ -28,11 +28,14 @@ public class ExportTests
         Assert.Contains("105,\"SAD Tribeč a.s.\",,", files["agency.txt"][1]);
         Assert.Contains(files["routes.txt"], l => l.StartsWith("\"405101_20260115_20261231\",105,405101,"));
         Assert.Contains("\"405101_1_20260101_20260114\",\"6:05:00\",\"6:05:00\",\"1_1\",1,0,0,,0,0,1.050,1", files["stop_times.txt"]);
-        Assert.Contains("\"405101_1_20260101_20260114\",\"6:15:00\",\"6:16:00\",\"3_1\",2,3,3,,5.8,6,1.050,1", files["stop_times.txt"]);
+        Assert.Contains("\"405101_1_20260101_20260114\",\"6:15:00\",\"6:16:00\",\"3_1\",2,3,3,,6,5.8,1.050,1", files["stop_times.txt"]);
         Assert.Equal(["\"405102_3\",20260117,1"], files["calendar_dates.txt"].Where(l => l.StartsWith("\"405102_3\"")));
         Assert.Contains("\"405101_2_20260101_20260114\",\"N11\",\"nepremáva počas školských prázdnin\"", files["trip_notes.txt"]);
         Assert.Contains("101,\"3_1\",1", files["stop_areas.txt"]);
         Assert.Contains("\"405101_1\",48.320000,18.075000,2,1.9,1", files["shapes.txt"]);
+        Assert.Contains("\"405101_1\",48.337000,18.052000,4,5.8,2", files["shapes.txt"]);
+        Assert.Contains("\"1_2\",2,2,48.3132,18.0874,1,1,1", files["stops.txt"]);
+        Assert.Contains("\"405101_1_20260101_20260114\",3,405102,1,1,5,1,0,1,\"čaká na spoj 405102/1\"", files["guaranteed_transfers.txt"]);
         Assert.EndsWith(",1", files["feed_info.txt"][1]);
         Assert.Empty(Directory.GetFiles(TDConfig.Firma.AdresarWinRaw, "*.txt"));
 
@@ -44,9 +47,9 @@ public class ExportTests
     }
 
     [Fact]
-    public async Task Export_LineSelectionAndShortenedNumbers()
+    public async Task Export_LineSelectionShortenedNumbersAndRouteTypes()
     {
-        Sample.Load();
+        Sample.Load(database => database["Lines"][2]["StatistickyTypID"] = 102);
         var progress = new List<string>();
         var exportTimeTable = Sample.Init(progress);
         exportTimeTable.LinesNumberShorted = true;
@@ -54,7 +57,7 @@ public class ExportTests
         await exportTimeTable.ExportAsync();
 
         var routes = Sample.ReadZip()["routes.txt"];
-        Assert.Contains(routes, l => l.StartsWith("405102,105,102,"));
+        Assert.Contains("405102,105,102,\"Nitra AS - Centrum\",,102", routes);
         Assert.Contains(routes, l => l.StartsWith("\"405101_20260101_20260114\",105,405101,"));
 
         exportTimeTable.LineCol.Single(l => l.Line.LineNumberText == "405102").Selected = false;

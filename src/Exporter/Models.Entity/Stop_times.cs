@@ -54,8 +54,8 @@ namespace SOLNOZO.Export.Gtfs.St.Models.Entity
                                     pickup_type = (tp.Prejazd == (int)TDTimeTableLib.PosunPrichodovODidE.Zastavka) ? (isStopOnRequest ? (int)GtfsPickupType.InformationCoordinationBookingShouldBeMade : (int)GtfsPickupType.RegularlyScheduled) : (int)GtfsPickupType.None,
                                     drop_off_type = ((tp.Prejazd == (int)TDTimeTableLib.PosunPrichodovODidE.Zastavka) ? (isStopOnRequest ? (int)GtfsDropOfType.InformationCoordinationBookingShouldBeMade : (int)GtfsDropOfType.RegularlyScheduled) : (int)GtfsDropOfType.None),
                                     stop_headsign = "",
-                                    tarif_distance = realDistance,
-                                    shape_dist_traveled = Math.Round(tarifDistance, 1),
+                                    tarif_distance = tarifDistance,
+                                    shape_dist_traveled = Math.Round(realDistance, 1),
                                     track_coefficient = Math.Round(t.KoefTrasy, 3).ToString("F3", CultureInfo.CreateSpecificCulture("en-US")).Replace(',', '.'),
                                     airline_flag = 1
                                 });

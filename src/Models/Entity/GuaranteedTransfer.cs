@@ -51,7 +51,8 @@ namespace SOLNOZO.Export.Gtfs.St.Models.Entity
                             from_route_id = tt.LineNumberText,      //GTFS: Matches route_id in routes.txt
                             from_trip_id = tt.TripNumber,           //GTFS: Matches trip_id in trips.txt denoting the origin trip of this transfer.
                             from_stop_id = tt.ZastavkaID,           //GTFS: Matches stop_id in stops.txt denoting the origin stop of this transfer.
-                            transfer_type = tt.MaxWaitTime,         //GTFS: Type of transfer
+                            max_wait_time = tt.MaxWaitTime,
+                            transfer_type = type,                   //GTFS: Type of transfer
                             // (0 = Recommended transfer point, 1 = Timed transfer point, 
                             //  2 = Transfer, 3 = Type Transfers
                             min_transfer_time_sec = 0, //- table trip transfer has not min time
@@ -81,7 +82,8 @@ namespace SOLNOZO.Export.Gtfs.St.Models.Entity
                             from_route_id = lineTo == null ? tt.LineNumberTextTo : lineTo.LineNumberText.ToString(),      //GTFS: Matches route_id in routes.txt
                             from_trip_id = tt.TripNumberTo,         //GTFS: Matches trip_id in trips.txt denoting the origin trip of this transfer.
                             from_stop_id = tt.ZastavkaIDTo,         //GTFS: Matches stop_id in stops.txt denoting the origin stop of this transfer.
-                            transfer_type = tt.MaxWaitTime,         //GTFS: Type of transfer
+                            max_wait_time = tt.MaxWaitTime,
+                            transfer_type = type,                   //GTFS: Type of transfer
                             // (0 = Recommended transfer point, 1 = Timed transfer point, 
                             //  2 = Transfer, 3 = Type Transfers
                             min_transfer_time_sec = 0, //- table trip transfer has not min time

@@ -97,15 +97,16 @@ internal static class Routes
         switch (lineStatType)
         {
             case 102:
-                rt = "11";
+                rt = "102";
                 break;
             case 103:
-                rt = "0";
+                rt = "103";
                 break;
             case 104:
-                rt = "2";
+                rt = "104";
                 break;
             case 101:
+                rt = "101";
                 break;
         }
         return rt;

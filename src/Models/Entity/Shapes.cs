@@ -42,6 +42,7 @@ namespace SOLNOZO.Export.Gtfs.St.Models.Entity
 
                                 if (currentTripStop != null)
                                 {
+                                    double segmentStartKilometers = currentDistanceKilometers;
                                     BusstopDistance dst = TMTRoot.Instance.BusstopDistanceCol.Get(currentTripStop.ZastavkaID, tripStop.ZastavkaID, (short)currentTripStop.Nastupisko, (short)tripStop.Nastupisko);
                                     if (dst != null && mapNeighbourhood.MapViewID>0)
                                     {
@@ -82,7 +83,7 @@ namespace SOLNOZO.Export.Gtfs.St.Models.Entity
                                     }
 
                                     //Plus real KM
-                                    currentDistanceKilometers = currentDistanceKilometers + TDMath.GetRealDistance(tripStop, currentTripStop);
+                                    currentDistanceKilometers = segmentStartKilometers + TDMath.GetRealDistance(tripStop, currentTripStop);
 
                                     //Add to shapes
                                     gtfsShapes.Add(new

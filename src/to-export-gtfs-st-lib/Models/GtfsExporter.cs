@@ -418,6 +418,7 @@ namespace SOLNOZO.Export.Gtfs.St.Models
                 {
                     callback(GtfsExporterLogLevel.Error, 1, "ExporterInit", $"Line {actTripNumber} read error!{Environment.NewLine}{e}", DateTime.Now.ToString("HH:mm:ss"));
                     MonitorError(nameof(RunExport), $"Line {actTripNumber} read error!{Environment.NewLine}{e}");
+                    return (GtfsExporterResult.ErrorOnDataLoading, $"Line {actTripNumber} read error!{Environment.NewLine}{e.Message}");
                 }
 
                 FillOngoingTrips();

@@ -90,7 +90,7 @@ namespace SOLNOZO.Export.Gtfs.St.Models.Entity
                         stop_name = Double.TryParse(platforms2.Nazov, out double result) ? result.ToString(System.Globalization.CultureInfo.InvariantCulture) : platforms2.Nazov,
                         stop_lat = platforms2.SuradnicaY.ToString(System.Globalization.CultureInfo.InvariantCulture),
                         stop_lon = platforms2.SuradnicaX.ToString(System.Globalization.CultureInfo.InvariantCulture),
-                        parent_station = platforms2.Nastupiste,
+                        parent_station = stop.StopID.ToString(),
                         platform_stop_id = stop.StopID,
                         location_type = stop.ZnackyZastavka.Any(z => z.ZnackaNaZastavkuID == 21) ? (int)GtfsEntityLocationType.StopArea : (int)GtfsEntityLocationType.Stop
                     });

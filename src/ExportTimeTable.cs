@@ -200,11 +200,11 @@ namespace SOLNOZO.Export.Gtfs.St
 
                     ShowProgressImport(GtfsExporterLogLevel.Info, 20, "Import", "File " + zipPath + " loading.", DateTime.Now.ToString("HH:mm:ss"));
 
-                    var api = new FileParameter(File.OpenRead(zipPath), "Gtfs.zip", "application/zip");
+                    var gtfsFile = new FileParameter(File.OpenRead(zipPath), "Gtfs.zip", "application/zip");
 
                     ShowProgressImport(GtfsExporterLogLevel.Info, 21, "Import", "File " + zipPath + " loaded.", DateTime.Now.ToString("HH:mm:ss"));
 
-                    await client.ImportAsync(this.ForCompanyNumberToObu, api);
+                    await client.ImportAsync(this.ForCompanyNumberToObu, gtfsFile);
 
                     this.exporter?.MonitorInfo("RunImport", "Import finished OK for company=" + this.ForCompanyNumberToObu.ToString() + " File=" + zipPath);
                     return (true, "OK for company=" + this.ForCompanyNumberToObu.ToString() + " File=" + zipPath);
@@ -294,11 +294,11 @@ namespace SOLNOZO.Export.Gtfs.St
 
                     ShowProgressImport(GtfsExporterLogLevel.Info, 20, "Import", "File " + zipPath + " loading.", DateTime.Now.ToString("HH:mm:ss"));
 
-                    var api = new FileParameter(File.OpenRead(zipPath), "Gtfs.zip", "application/zip");
+                    var gtfsFile = new FileParameter(File.OpenRead(zipPath), "Gtfs.zip", "application/zip");
 
                     ShowProgressImport(GtfsExporterLogLevel.Info, 21, "Import", "File " + zipPath + " loaded.", DateTime.Now.ToString("HH:mm:ss"));
 
-                    res = await client.Import2Async(this.ForCompanyNumberToObu, api);
+                    res = await client.Import2Async(this.ForCompanyNumberToObu, gtfsFile);
                     res.Message = "OK for company=" + this.ForCompanyNumberToObu.ToString() + " File=" + zipPath;
 
                     var warn = "";
@@ -437,11 +437,11 @@ namespace SOLNOZO.Export.Gtfs.St
 
                     ShowProgressImport(GtfsExporterLogLevel.Info, 20, "Import", "File " + zipPath + " loading.", DateTime.Now.ToString("HH:mm:ss"));
 
-                    var api = new FileParameter(File.OpenRead(zipPath), "Gtfs.zip", "application/zip");
+                    var gtfsFile = new FileParameter(File.OpenRead(zipPath), "Gtfs.zip", "application/zip");
 
                     ShowProgressImport(GtfsExporterLogLevel.Info, 21, "Import", "File " + zipPath + " loaded.", DateTime.Now.ToString("HH:mm:ss"));
 
-                    res = await client.StartImportAsync(this.ForCompanyNumberToObu, api);
+                    res = await client.StartImportAsync(this.ForCompanyNumberToObu, gtfsFile);
                     res.Message = "Accepted for company=" + this.ForCompanyNumberToObu.ToString() + " File=" + zipPath;
 
                     var warn = "";

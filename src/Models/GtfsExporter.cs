@@ -79,7 +79,7 @@ namespace SOLNOZO.Export.Gtfs.St.Models
         /// <summary>
         /// Collection of Vehicle types
         /// </summary>
-        private VyrobneTypyCol _vehicleModel;
+        private VyrobneTypyCol _vehicleModelCol;
 
         private VozidloVlastnostHodnota _vehiclePropertyValue;
 
@@ -146,7 +146,7 @@ namespace SOLNOZO.Export.Gtfs.St.Models
         /// <summary>
         /// Gets the Vehicle model col.
         /// </summary>
-        public VyrobneTypyCol VehicleModelCol { get { return this._vehicleModel; } }
+        public VyrobneTypyCol VehicleModelCol { get { return this._vehicleModelCol; } }
 
         /// <summary>
         /// Gets the Vehicle property value.
@@ -357,7 +357,7 @@ namespace SOLNOZO.Export.Gtfs.St.Models
                 _networkCol = new IDSCol(_baseEnumDC);
 
                 operation = "Vehicle models";
-                _vehicleModel = new VyrobneTypyCol(new TDVozidlaLib.DataConnector(tt_dc.Connection));
+                _vehicleModelCol = new VyrobneTypyCol(new TDVozidlaLib.DataConnector(tt_dc.Connection));
 
                 operation = "Calendar";
                 _calendarCol = new CalendarCol();
@@ -397,7 +397,7 @@ namespace SOLNOZO.Export.Gtfs.St.Models
         /// <returns></returns>
         public async Task<(GtfsExporterResult Result, string Description)> RunExport(string destinationPath, Action<GtfsExporterLogLevel, int, string, string, string> callback)
         {
-            string actTripNumber = "";
+            string actLineNumber = "";
 
 
             MonitorInfo(nameof(RunExport), $"GTFS export for company {_companyName}.");
@@ -409,16 +409,16 @@ namespace SOLNOZO.Export.Gtfs.St.Models
                     {
                         if (lineItem.Selected)
                         {
-                            actTripNumber = lineItem.Line.LineNumberText;
+                            actLineNumber = lineItem.Line.LineNumberText;
                             if (!lineItem.Line.WasRead) lineItem.Line.xRead(true);
                         }
                     }
                 }
                 catch (Exception e)
                 {
-                    callback(GtfsExporterLogLevel.Error, 1, "ExporterInit", $"Line {actTripNumber} read error!{Environment.NewLine}{e}", DateTime.Now.ToString("HH:mm:ss"));
-                    MonitorError(nameof(RunExport), $"Line {actTripNumber} read error!{Environment.NewLine}{e}");
-                    return (GtfsExporterResult.ErrorOnDataLoading, $"Line {actTripNumber} read error!{Environment.NewLine}{e.Message}");
+                    callback(GtfsExporterLogLevel.Error, 1, "ExporterInit", $"Line {actLineNumber} read error!{Environment.NewLine}{e}", DateTime.Now.ToString("HH:mm:ss"));
+                    MonitorError(nameof(RunExport), $"Line {actLineNumber} read error!{Environment.NewLine}{e}");
+                    return (GtfsExporterResult.ErrorOnDataLoading, $"Line {actLineNumber} read error!{Environment.NewLine}{e.Message}");
                 }
 
                 FillOngoingTrips();
@@ -549,7 +549,7 @@ namespace SOLNOZO.Export.Gtfs.St.Models
                     callback(GtfsExporterLogLevel.OK, 1, actualOperation, "OK", DateTime.Now.ToString("HH:mm:ss"));
 
                     actualOperation = "Vehicle models";
-                    _vehicleModel.GetAll();
+                    _vehicleModelCol.GetAll();
                     callback(GtfsExporterLogLevel.OK, 1, actualOperation, "OK", DateTime.Now.ToString("HH:mm:ss"));
 
                     actualOperation = "Vehicle models property";
@@ -851,9 +851,9 @@ namespace SOLNOZO.Export.Gtfs.St.Models
                         case "stop_times.txt":
                             int cid = (_companyId == 0 ? TDConfig.Firma.FirmaID : _companyId);
                             HashSet<string> exportedTripIds = SOLNOZO.Export.Gtfs.St.Models.Entity.Trips.GetExportedTripIds(SelectedLines, cid, _from, _to);
-                            var sts = SOLNOZO.Export.Gtfs.St.Models.Entity.Stop_times.GetStop_times(SelectedLines, exportedTripIds, _from, _to);
-                            if (sts.Count > 0)
-                                csvWriter.WriteRecords(sts);
+                            var stopTimes = SOLNOZO.Export.Gtfs.St.Models.Entity.Stop_times.GetStop_times(SelectedLines, exportedTripIds, _from, _to);
+                            if (stopTimes.Count > 0)
+                                csvWriter.WriteRecords(stopTimes);
                             break;
                         case "calendar.txt":
                             if (_calendarCol.Count() > 0)
@@ -951,9 +951,9 @@ namespace SOLNOZO.Export.Gtfs.St.Models
                                 } });
                             break;
                         case "vehicles.txt":
-                            List<object> trs = Vehicles.Get(this, _order, file.Name, callback);
-                            if (trs.Count > 0)
-                                csvWriter.WriteRecords(trs);
+                            List<object> vehicles = Vehicles.Get(this, _order, file.Name, callback);
+                            if (vehicles.Count > 0)
+                                csvWriter.WriteRecords(vehicles);
                             break;
                         case "trip_notes.txt":
                             int cId = (_companyId == 0 ? TDConfig.Firma.FirmaID : _companyId);

@@ -36,7 +36,7 @@ namespace SOLNOZO.Export.Gtfs.St.Models.Entity
                         {
                             if (tripStop.Prejazd == 0 || (tripStop.Prejazd == 1 && TMTRoot.Instance.Settings.RealKMThroughPassingStops))
                             {
-                                StopPlatform sptopPlatform = tripStop.Stop.StopPlatformCol.Get((short)tripStop.Nastupisko);
+                                StopPlatform stopPlatform = tripStop.Stop.StopPlatformCol.Get((short)tripStop.Nastupisko);
 
                                 stopIndex++;
 
@@ -89,8 +89,8 @@ namespace SOLNOZO.Export.Gtfs.St.Models.Entity
                                     gtfsShapes.Add(new
                                     {
                                         shape_id = line.LineNumber.ToString() + "_" + trip.TripNumber.ToString(),
-                                        shape_pt_lat = sptopPlatform == null ? "0.000000" : sptopPlatform.SuradnicaY.ToString("N6").Replace(',', '.'),  // Latitude
-                                        shape_pt_lon = sptopPlatform == null ? "0.000000" : sptopPlatform.SuradnicaX.ToString("N6").Replace(',', '.'),  // Longitude
+                                        shape_pt_lat = stopPlatform == null ? "0.000000" : stopPlatform.SuradnicaY.ToString("N6").Replace(',', '.'),  // Latitude
+                                        shape_pt_lon = stopPlatform == null ? "0.000000" : stopPlatform.SuradnicaX.ToString("N6").Replace(',', '.'),  // Longitude
                                         shape_pt_sequence = stopIndex,
                                         shape_dist_traveled = currentDistanceKilometers,  //kilometres -->Not using different resolution
                                         poradie = tripStop.Poradie
@@ -102,8 +102,8 @@ namespace SOLNOZO.Export.Gtfs.St.Models.Entity
                                     gtfsShapes.Add(new
                                     {
                                         shape_id = line.LineNumber.ToString() + "_" + trip.TripNumber.ToString(),
-                                        shape_pt_lat = sptopPlatform == null ? "0.000000" : sptopPlatform.SuradnicaY.ToString("N6").Replace(',', '.'),  // Latitude
-                                        shape_pt_lon = sptopPlatform == null ? "0.000000" : sptopPlatform.SuradnicaX.ToString("N6").Replace(',', '.'),  // Longitude
+                                        shape_pt_lat = stopPlatform == null ? "0.000000" : stopPlatform.SuradnicaY.ToString("N6").Replace(',', '.'),  // Latitude
+                                        shape_pt_lon = stopPlatform == null ? "0.000000" : stopPlatform.SuradnicaX.ToString("N6").Replace(',', '.'),  // Longitude
                                         shape_pt_sequence = stopIndex,
                                         shape_dist_traveled = currentDistanceKilometers,  //kilometres -->Not using different resolution
                                         poradie = tripStop.Poradie

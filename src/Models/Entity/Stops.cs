@@ -81,23 +81,23 @@ namespace SOLNOZO.Export.Gtfs.St.Models.Entity
                 }
 
 
-                foreach (var platforms2 in stop.StopPlatformCol)
+                foreach (var platform in stop.StopPlatformCol)
                 {
                     stopsExp.Add(new
                     {
-                        stop_id = stop.StopID + "_" + platforms2.Nastupiste,
-                        platform_code = platforms2.Nastupiste,
-                        stop_name = Double.TryParse(platforms2.Nazov, out double result) ? result.ToString(System.Globalization.CultureInfo.InvariantCulture) : platforms2.Nazov,
-                        stop_lat = platforms2.SuradnicaY.ToString(System.Globalization.CultureInfo.InvariantCulture),
-                        stop_lon = platforms2.SuradnicaX.ToString(System.Globalization.CultureInfo.InvariantCulture),
+                        stop_id = stop.StopID + "_" + platform.Nastupiste,
+                        platform_code = platform.Nastupiste,
+                        stop_name = Double.TryParse(platform.Nazov, out double result) ? result.ToString(System.Globalization.CultureInfo.InvariantCulture) : platform.Nazov,
+                        stop_lat = platform.SuradnicaY.ToString(System.Globalization.CultureInfo.InvariantCulture),
+                        stop_lon = platform.SuradnicaX.ToString(System.Globalization.CultureInfo.InvariantCulture),
                         parent_station = stop.StopID.ToString(),
                         platform_stop_id = stop.StopID,
                         location_type = stop.ZnackyZastavka.Any(z => z.ZnackaNaZastavkuID == 21) ? (int)GtfsEntityLocationType.StopArea : (int)GtfsEntityLocationType.Stop
                     });
 
-                    if (platforms2.StopPlatformZoneCol != null)
+                    if (platform.StopPlatformZoneCol != null)
                     {
-                        foreach (var platfZone in platforms2.StopPlatformZoneCol)
+                        foreach (var platfZone in platform.StopPlatformZoneCol)
                         {
                             var plZone = TDTimeTableLib.TMTRoot.Instance.ZonyCol.FirstOrDefault(x => x.Key == platfZone.ZonaID).Value;
 
@@ -106,7 +106,7 @@ namespace SOLNOZO.Export.Gtfs.St.Models.Entity
                                 listStopPlatfZones.Add(new
                                 {
                                     area_id = platfZone.GetZoneNumber(),
-                                    stop_id = stop.StopID + "_" + platforms2.Nastupiste,
+                                    stop_id = stop.StopID + "_" + platform.Nastupiste,
                                     network_id = (networkCol.FirstOrDefault(z => z.Key == plZone.IDS).Value?.NetworkID ?? 0) % 1000,
                                 });
                             }

@@ -19,9 +19,9 @@ internal static class Vehicles
 
             // Vehicle type
 
-            TDVozidlaLib.VyrobneTypy? vt = owner.VehicleModelCol.FirstOrDefault(i => i.Value.VyrobnyTypID == veh.Value.VyrobnyTypID).Value;
+            TDVozidlaLib.VyrobneTypy? vehicleModel = owner.VehicleModelCol.FirstOrDefault(i => i.Value.VyrobnyTypID == veh.Value.VyrobnyTypID).Value;
 
-            if (vt == null)
+            if (vehicleModel == null)
             {
                 callback(GtfsExporterLogLevel.Warning, order, fileName,
                     $"Vehicle production type not found for vehicle {veh.Value.ICV} - {veh.Value.SPZ}",
@@ -34,14 +34,14 @@ internal static class Vehicles
 
             // Vlastnost pro vyrobní typ
 
-            if (contactlessSensor == false && vt != null)
+            if (contactlessSensor == false && vehicleModel != null)
             {
-                TDVozidlaLib.VyrTypVlastnostHodnota? valB = owner.VehicleModelPropertyValueCol.FirstOrDefault(x =>
-                    x.Value.VyrobnyTypID == vt.VyrobnyTypID && x.Value.VyrTypVlastnostID == 1).Value;
+                TDVozidlaLib.VyrTypVlastnostHodnota? vehicleModelPropertyValue = owner.VehicleModelPropertyValueCol.FirstOrDefault(x =>
+                    x.Value.VyrobnyTypID == vehicleModel.VyrobnyTypID && x.Value.VyrTypVlastnostID == 1).Value;
 
-                if (valB != null)
+                if (vehicleModelPropertyValue != null)
                 {
-                    if (valB.Hodnota1 == 1)
+                    if (vehicleModelPropertyValue.Hodnota1 == 1)
                         contactlessSensor = true;
                 }
             }
@@ -49,9 +49,9 @@ internal static class Vehicles
             vehicles.Add(new { VehicleId = veh.Value.ICV,
                 CompanyNumber = companyNumber,
                 Spz = veh.Value.SPZ,
-                Capacity = vt?.Obsaditelnost ?? 0,
-                FuelType = vt?.TypPohonu ?? 0,
-                BaseConsumption = vt == null ? 0f : (float)vt.ZakladnaSpotreba,
+                Capacity = vehicleModel?.Obsaditelnost ?? 0,
+                FuelType = vehicleModel?.TypPohonu ?? 0,
+                BaseConsumption = vehicleModel == null ? 0f : (float)vehicleModel.ZakladnaSpotreba,
                 VendumRatio = veh.Value.KoefSpotreby,
                 ContactlessSensor = contactlessSensor == true ? 1 : 2,
             });

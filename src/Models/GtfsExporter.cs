@@ -337,7 +337,7 @@ namespace SOLNOZO.Export.Gtfs.St.Models
                 if (!TMTRoot.Instance.Settings.LoadedValues)
                 {
                     TMTRoot.Instance.Settings.InitProgramNastavenia();
-                    TMTRoot.Instance.Settings.LoadNastavenia((short)1, TDConfig.PrevadzkyCol);
+                    TMTRoot.Instance.Settings.LoadNastavenia(1, TDConfig.PrevadzkyCol);
                 }
 
                 //Base enum read
@@ -605,7 +605,7 @@ namespace SOLNOZO.Export.Gtfs.St.Models
 
                 MonitorInfo(nameof(RunExport), $"Export successful in {tempDestPath}GTFS.zip");
 
-                return (GtfsExporterResult.OK, $"Export successful in {$"{tempDestPath}GTFS.zip"}.");
+                return (GtfsExporterResult.OK, $"Export successful in {tempDestPath}GTFS.zip.");
             }
             catch (Exception ex)
             {
@@ -659,10 +659,10 @@ namespace SOLNOZO.Export.Gtfs.St.Models
 
                 foreach (ZonyODIS zone in TDTimeTableLib.TMTRoot.Instance.ZonyCol.Values)
                 {
-                    if (existingZoneIds.Contains((int)zone.Cislo))
+                    if (existingZoneIds.Contains(zone.Cislo))
                         duplicatedZones += zone.Cislo + ",";
                     else
-                        existingZoneIds.Add((int)zone.Cislo);
+                        existingZoneIds.Add(zone.Cislo);
                 }
                 duplicatedZones = duplicatedZones.TrimEnd(',');
 

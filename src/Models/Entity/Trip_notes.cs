@@ -158,11 +158,10 @@ namespace SOLNOZO.Export.Gtfs.St.Models.Entity
         private static string ProcessSymbolString(string originalSymbol)
         {
             string result = "";
-            string symbol = originalSymbol;
 
-            for (int i = 0; i < symbol.Length; i++)
+            for (int i = 0; i < originalSymbol.Length; i++)
             {
-                result += ConvertSymbol(symbol[i]);
+                result += ConvertSymbol(originalSymbol[i]);
             }
 
             return result;

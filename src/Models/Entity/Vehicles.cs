@@ -25,7 +25,7 @@ internal static class Vehicles
             {
                 callback(GtfsExporterLogLevel.Warning, order, fileName,
                     $"Vehicle production type not found for vehicle {veh.Value.ICV} - {veh.Value.SPZ}",
-                    $"{DateTime.Now.ToString("HH:mm:ss")}");
+                    DateTime.Now.ToString("HH:mm:ss"));
             }
 
             // Vlastnost H1 = BSK (Bezkontaktní spínač)
